@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.Mvc;
+using DotNetNuke.Common;
+using DotNetNuke.Common.Utilities;
+using DotNetNuke.Data;
+using DotNetNuke.Framework;
+using DotNetNuke.Framework.JavaScriptLibraries;
+using DotNetNuke.Services.Log.EventLog;
+using DotNetNuke.Web.Mvc.Framework.ActionFilters;
+using DotNetNuke.Web.Mvc.Framework.Controllers;
+using telnevo.Modules.oauthclientsso.Components;
+using telnevo.Modules.oauthclientsso.Models;
+
+namespace telnevo.Modules.oauthclientsso.Controllers
+{
+        public class SSOController : DnnController
+        {
+                // GET: SSO
+                public ActionResult Index()
+                {
+                        return View();
+                }
+
+                private readonly static IEventLogController eventLog = new EventLogController();
+
+                private DotNetNuke.Services.Log.EventLog.EventLogController _ec = new EventLogController();
+
+                public void sso()
+                {
+            string opt = Request.QueryString["option"];
+            string appname = Request.QueryString["appname"];
+            string relaystate_str = "";
+           
+
+
+            if(opt == "testconfig")
+            {
+                HttpCookie testconfigCookie = null;
+                if (!HttpContext.Current.Response.Cookies.AllKeys.Contains("testconfig"))
+                {
+                    testconfigCookie = new HttpCookie("testconfig", "true");
+                    HttpContext.Current.Response.SetCookie(testconfigCookie);
+                }
+                else
+                {
+                    HttpContext.Current.Response.Cookies["testconfig"].Value = "true";
+                }
+            }
+
+            if (!String.IsNullOrEmpty(opt) && opt == "oauthredirect")
+            {
+                                HttpCookie redirect_uri = null;
+                                relaystate_str = Request.QueryString["redirectto"];
+
+                                if (!HttpContext.Current.Response.Cookies.AllKeys.Contains("redirect_uri"))
+                            {
+                                        redirect_uri = new HttpCookie("redirect_uri", relaystate_str);
+                                        HttpContext.Current.Response.SetCookie(redirect_uri);
+                                }
+                                else
+                                {
+                            HttpContext.Current.Response.Cookies["redirect_uri"].Value = relaystate_str;
+                                }
+
+                        }
+
+            Dictionary<string, string> customAppConfigs = telnevo.Modules.oauthclientsso.Models.Configuration.getCurrentAppConfig(appname);
+            
+            
+                byte[] userBytes = new byte[16];
+                using (System.Security.Cryptography.RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create())
+                {
+                    rng.GetBytes(userBytes);
+                }
+
+
+                string sate = Convert.ToBase64String(userBytes).Replace("=","") + "_" + Convert.ToBase64String(UTF8Encoding.UTF8.GetBytes(appname));
+                string respon_type = "code";
+                string clientid = customAppConfigs["clientid"];
+                string scope = customAppConfigs["scope"];
+                string redirecturl = customAppConfigs["redirecturl"];
+                string authorizeUrl = customAppConfigs["authorize_endpoint"];
+                string firstChar = authorizeUrl.Contains("?") ? "&" : "?";
+                        string redirectURL11 = authorizeUrl + firstChar + "client_id=" + clientid + "&scope=" + scope + "&redirect_uri=" + redirecturl + "&response_type=" + respon_type +"&state=" + sate;
+
+                Response.Redirect(redirectURL11);
+                Response.End();
+            
+        }
+    }
+}
