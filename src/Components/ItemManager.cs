@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DotNetNuke.Data;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
-using DotNetNuke.Services.Cache;
 using telnevo.Modules.oauthclientsso.Models;
 
 namespace telnevo.Modules.oauthclientsso.Components

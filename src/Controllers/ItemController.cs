@@ -34,7 +34,7 @@ namespace telnevo.Modules.oauthclientsso.Controllers
 
         public ActionResult Edit(int itemId = -1)
         {
-            JavaScript.RequestRegistration("DnnPlugins");
+            DotNetNuke.Framework.JavaScriptLibraries.JavaScript.RequestRegistration("DnnPlugins");
             ViewBag.Users = (from user in (from UserInfo user in UserController.GetUsers(PortalSettings.PortalId) select user).ToList() select new SelectListItem() { Text = user.DisplayName, Value = user.UserID.ToString() });
             Item item;
             if (itemId != -1)
@@ -51,7 +51,7 @@ namespace telnevo.Modules.oauthclientsso.Controllers
         }
 
         [HttpPost]
-        [ValidateAntiForgeryToken]
+        [DotNetNuke.Web.Mvc.Framework.ActionFilters.ValidateAntiForgeryToken]
         public ActionResult Edit(Item item)
         {
 

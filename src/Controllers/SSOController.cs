@@ -41,14 +41,14 @@ namespace telnevo.Modules.oauthclientsso.Controllers
             if(opt == "testconfig")
             {
                 HttpCookie testconfigCookie = null;
-                if (!HttpContext.Current.Response.Cookies.AllKeys.Contains("testconfig"))
+                if (!System.Web.HttpContext.Current.Response.Cookies.AllKeys.Contains("testconfig"))
                 {
                     testconfigCookie = new HttpCookie("testconfig", "true");
-                    HttpContext.Current.Response.SetCookie(testconfigCookie);
+                    System.Web.HttpContext.Current.Response.SetCookie(testconfigCookie);
                 }
                 else
                 {
-                    HttpContext.Current.Response.Cookies["testconfig"].Value = "true";
+                    System.Web.HttpContext.Current.Response.Cookies["testconfig"].Value = "true";
                 }
             }
 
@@ -57,14 +57,14 @@ namespace telnevo.Modules.oauthclientsso.Controllers
                                 HttpCookie redirect_uri = null;
                                 relaystate_str = Request.QueryString["redirectto"];
 
-                                if (!HttpContext.Current.Response.Cookies.AllKeys.Contains("redirect_uri"))
+                                if (!System.Web.HttpContext.Current.Response.Cookies.AllKeys.Contains("redirect_uri"))
                             {
                                         redirect_uri = new HttpCookie("redirect_uri", relaystate_str);
-                                        HttpContext.Current.Response.SetCookie(redirect_uri);
+                                        System.Web.HttpContext.Current.Response.SetCookie(redirect_uri);
                                 }
                                 else
                                 {
-                            HttpContext.Current.Response.Cookies["redirect_uri"].Value = relaystate_str;
+                            System.Web.HttpContext.Current.Response.Cookies["redirect_uri"].Value = relaystate_str;
                                 }
 
                         }

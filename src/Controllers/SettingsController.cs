@@ -3,21 +3,17 @@ using DotNetNuke.Framework;
 using DotNetNuke.Security;
 using DotNetNuke.Web.Mvc.Framework.ActionFilters;
 using DotNetNuke.Web.Mvc.Framework.Controllers;
-using DotNetNuke.Services.Localization;
 using System.Web.Mvc;
 using DotNetNuke.Common;
 using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Portals;
-using DotNetNuke.Entities.Tabs;
 using DotNetNuke.Services.Log.EventLog;
-using DotNetNuke.Framework.Providers;
 using System.Net.Http;
 using System.Dynamic;
 using System.Net.Http.Headers;
 using telnevo.Modules.oauthclientsso.Models;
 using telnevo.Modules.oauthclientsso.Components;
-using DotNetNuke.Services.Mail;
 
 namespace telnevo.Modules.oauthclientsso.Controllers
 {

@@ -14,14 +14,12 @@ using DotNetNuke.Entities.Portals;
 using System.Collections.Generic;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Membership;
-using DotNetNuke.Services.Exceptions;
 using DotNetNuke.Security.Roles;
 
 using System.Web.Script.Serialization;
 using DotNetNuke.Common.Utilities;
 using System.Security.Cryptography;
 using DotNetNuke.Services.Log.EventLog;
-using DotNetNuke.Entities.Host;
 
 namespace telnevo.Modules.oauthclientsso.Models
 {

@@ -35,7 +35,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                     string message = "";
                     dynamic profile = null;
                     
-                    Dictionary<string, string> config = Configuration.getCurrentAppConfig(appname);
+                    Dictionary<string, string> config = telnevo.Modules.oauthclientsso.Models.Configuration.getCurrentAppConfig(appname);
                     if (config["apptype"] == "openidconnect")
                     {
                         dynamic idToken = handler.getIdToken(System.Web.HttpContext.Current.Request["code"], config);
@@ -51,7 +51,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                         string accessToken = handler.getAccessToken(System.Web.HttpContext.Current.Request["code"], config);
                         try
                         {
-                            Configuration.saveConfig(appname,"accesstoken", accessToken);
+                            telnevo.Modules.oauthclientsso.Models.Configuration.saveConfig(appname,"accesstoken", accessToken);
                         }
                         catch (Exception e)
                         {
