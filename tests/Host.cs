@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using telnevo.Modules.oauthclientsso.Controllers;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace telnevo.Modules.oauthclientsso.Tests
+{
+    /// <summary>Plays the web server's part: one request at a time, as the stand-in site runs it.</summary>
+    public class Host
+    {
+        public const string Site = "http://127.0.0.1:8080";
+
+        static Host()
+        {
+            // What an ASP.NET host sets in its application domain; System.Web reads its configuration from it.
+            AppDomain domain = AppDomain.CurrentDomain;
+            domain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            domain.SetData(".appVPath", "/");
+            domain.SetData(".hostingVirtualPath", "/");
+            domain.SetData(".hostingInstallDir", Path.GetDirectoryName(typeof(object).Assembly.Location));
+        }
+
+        /// <summary>Every test starts from a site with no app and no login button.</summary>
+        public Host()
+        {
+            Request("/Settings/DeleteConfig", "", () => Controller(new SettingsController()).DeleteConfig());
+        }
+
+        public HttpContext Context { get; private set; }
+
+        public StringWriter Output { get; private set; }
+
+        /// <summary>Runs action as the request path?query, with the given cookies.</summary>
+        public T Request<T>(string path, string query, Func<T> action, params HttpCookie[] cookies)
+        {
+            Output = new StringWriter();
+            Context = new HttpContext(new HttpRequest("", Site + path, query), new HttpResponse(Output));
+            foreach (HttpCookie cookie in cookies)
+            {
+                Context.Request.Cookies.Add(cookie);
+            }
+            HttpContext.Current = Context;
+            return action();
+        }
+
+        /// <summary>The controller as the host hands it a request.</summary>
+        public T Controller<T>(T controller) where T : Controller
+        {
+            var request = new RequestContext(new HttpContextWrapper(Context), new RouteData());
+            controller.ControllerContext = new ControllerContext(request, controller);
+            controller.Url = new UrlHelper(request, RouteTable.Routes);
+            return controller;
+        }
+    }
+}
