@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using DotNetNuke.Web;
 using telnevo.Modules.oauthclientsso.Controllers;
+using telnevo.Modules.oauthclientsso.Models;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -24,6 +28,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
             domain.SetData(".appVPath", "/");
             domain.SetData(".hostingVirtualPath", "/");
             domain.SetData(".hostingInstallDir", Path.GetDirectoryName(typeof(object).Assembly.Location));
+            SiteApplication.RegisterRoutes(RouteTable.Routes, new[] { typeof(RouteConfig).Assembly });
         }
 
         /// <summary>Every test starts from a site with no app and no login button.</summary>
@@ -50,6 +55,24 @@ namespace telnevo.Modules.oauthclientsso.Tests
         }
 
         /// <summary>The controller as the host hands it a request.</summary>
+        /// <summary>An app saved as the settings form posts it.</summary>
+        public static Settings App(string name, string displayName, string endpoints = "")
+        {
+            return new Settings { appname = name, displayappname = displayName, apptype = "oauth", clientid = "id", clientsecret = "secret", scope = "", authorize_endpoint = endpoints, token_endpoint = endpoints, resource_endpoipnt = endpoints };
+        }
+
+        public void Save(params Settings[] apps)
+        {
+            Request("/Settings/Settings", "", () => apps.Select(app => Controller(new SettingsController()).Settings(app)).ToList());
+        }
+
+        /// <summary>The module's login buttons, as Item/Index shows them.</summary>
+        public Item[] Index()
+        {
+            var view = (ViewResult)Request("/Item/Index", "", () => Controller(new ItemController()).Index());
+            return ((IEnumerable<Item>)view.Model).ToArray();
+        }
+
         public T Controller<T>(T controller) where T : Controller
         {
             var request = new RequestContext(new HttpContextWrapper(Context), new RouteData());

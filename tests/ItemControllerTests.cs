@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using telnevo.Modules.oauthclientsso.Controllers;
@@ -9,26 +8,10 @@ namespace telnevo.Modules.oauthclientsso.Tests
 {
     public class ItemControllerTests : Host
     {
-        private static Settings App(string name, string displayName)
-        {
-            return new Settings { appname = name, displayappname = displayName, apptype = "oauth", clientid = "id", clientsecret = "secret", scope = "", authorize_endpoint = "", token_endpoint = "", resource_endpoipnt = "" };
-        }
-
-        private Item[] Index()
-        {
-            var view = (ViewResult)Request("/Item/Index", "", () => Controller(new ItemController()).Index());
-            return ((IEnumerable<Item>)view.Model).ToArray();
-        }
-
         [Fact]
         public void EditCreatesOneLoginButtonPerAppOnceAndDeleteRemovesOne()
         {
-            Request("/Settings/Settings", "", () =>
-            {
-                Configuration.loadConfig(App("First", "First App"));
-                Configuration.loadConfig(App("second", "Second App"));
-                return 0;
-            });
+            Save(App("First", "First App"), App("second", "Second App"));
 
             for (int post = 0; post < 2; post++)
             {

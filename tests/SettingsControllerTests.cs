@@ -1,0 +1,69 @@
+using System.Web.Mvc;
+using telnevo.Modules.oauthclientsso.Controllers;
+using telnevo.Modules.oauthclientsso.Models;
+using Xunit;
+
+namespace telnevo.Modules.oauthclientsso.Tests
+{
+    public class SettingsControllerTests : Host
+    {
+        private ViewResult Get(string action, string query = "")
+        {
+            return Request("/Settings/" + action, query, () =>
+            {
+                var controller = Controller(new SettingsController());
+                return (ViewResult)(action == "CreateApp" ? controller.CreateApp() : action == "GetPage" ? controller.GetPage() : controller.Settings());
+            });
+        }
+
+        [Fact]
+        public void CatalogueEntryOpensTheSettingsPageFilledFromIt()
+        {
+            Assert.Equal("Apps", Get("Settings").ViewName);
+
+            ViewResult page = Get("CreateApp", "defappname=gapps");
+            Assert.Equal("GetPage", page.ViewName);
+            Assert.StartsWith("/tabid/1/ctl/Module/ModuleId/1?ReturnUrl=", (string)page.ViewData["viewurl"]);
+
+            ViewResult form = Get("Settings");
+            var settings = (Settings)form.Model;
+            Assert.Equal("SaveSettings", form.ViewName);
+            Assert.Equal(new[] { "email profile", "https://accounts.google.com/o/oauth2/auth", "https://www.googleapis.com/oauth2/v4/token", "https://www.googleapis.com/oauth2/v1/userinfo" },
+                new[] { settings.scope, settings.authorize_endpoint, settings.token_endpoint, settings.resource_endpoipnt });
+            Assert.Equal(Site + "/DesktopModules/Redirect/API/Response/Index", settings.redirecturl);
+            Assert.Equal("Apps", Get("Settings").ViewName);
+        }
+
+        [Fact]
+        public void StoredAppIsListedThenOpenedWithItsValues()
+        {
+            Save(App("MyApp", "My App", "http://127.0.0.1:1/x"));
+
+            ViewResult list = Get("Settings");
+            Assert.Equal("AppsList", list.ViewName);
+            Assert.Contains("\"myapp\":", (string)list.ViewData["appslist"]);
+
+            Get("GetPage", "appname=myapp");
+            ViewResult form = Get("Settings");
+            var settings = (Settings)form.Model;
+            Assert.Equal("", form.ViewName);
+            Assert.Equal(new[] { "myapp", "My App", "id", "secret", "http://127.0.0.1:1/x", "Subscribers" },
+                new[] { settings.appname, settings.displayappname, settings.clientid, settings.clientsecret, settings.resource_endpoipnt, settings.selectedrole });
+            Assert.True(settings.disabled);
+            Assert.Equal("AppsList", Get("Settings").ViewName);
+        }
+
+        [Fact]
+        public void DeleteConfigClearsTheAppsAndTheLoginButtons()
+        {
+            Save(App("MyApp", "My App"));
+            Request("/Item/Edit", "", () => Controller(new ItemController()).Edit(new Item { ModuleId = 1 }));
+            Assert.Single(Index());
+
+            var result = Request("/Settings/DeleteConfig", "", () => Controller(new SettingsController()).DeleteConfig());
+            Assert.Equal("~/", ((RedirectResult)result).Url);
+            Assert.Equal("Apps", Get("Settings").ViewName);
+            Assert.Empty(Index());
+        }
+    }
+}
