@@ -5,7 +5,7 @@ namespace telnevo.Modules.oauthclientsso.Models
 {
     /// <summary>
     /// Holds the built-in catalogue of sign-in providers that an administrator can start from.
-    /// Configuration.CreateApp reads it and copies one entry's scope and endpoints into a new
+    /// Configuration.CreateApp reads it and copies one entry's type, scope and endpoints into a new
     /// Settings object. Nothing is written to the site settings from here.
     /// </summary>
     public class Apps
@@ -35,7 +35,7 @@ namespace telnevo.Modules.oauthclientsso.Models
 
 ""whmcs"":{""label"":""WHMCS"", ""type"":""oauth"", ""image"":""whmcs.png"", ""scope"":""openid profile email"",""authorize"":""https://{yourWHMCSdomain}/oauth/authorize.php"", ""token"":""https://{yourWHMCSdomain}/oauth/token.php"",""resource"":""https://{yourWHMCSdomain}/oauth/resource.php?access_token="", ""guide"":""https://guides.vendor.example/guide-to-configure-whmcs-oauth-openid-connect-server/""},
             
-""keycloak"":{""label"":""Keycloak"", ""type"":""openidcoonect"", ""image"":""keycloak.png"", ""scope"":""openid"",""authorize"":""{your-domain}/auth/realms/{realm}/protocol/openid-connect/auth"", ""token"":""{your-domain}/auth/realms/{realm}/protocol/openid-connect/token"",""resource"":""{your-domain}/auth/realms/{realm}/protocol/openid-connect/resource"", ""guide"":""https://guides.vendor.example/guide-to-configure-keycloak-as-oauth-server/""},
+""keycloak"":{""label"":""Keycloak"", ""type"":""openidconnect"", ""image"":""keycloak.png"", ""scope"":""openid"",""authorize"":""{your-domain}/auth/realms/{realm}/protocol/openid-connect/auth"", ""token"":""{your-domain}/auth/realms/{realm}/protocol/openid-connect/token"",""resource"":""{your-domain}/auth/realms/{realm}/protocol/openid-connect/resource"", ""guide"":""https://guides.vendor.example/guide-to-configure-keycloak-as-oauth-server/""},
 
 ""slack"":{""label"":""Slack"", ""type"":""oauth"", ""image"":""slack.png"", ""scope"":""users.profile:read"",""authorize"":""https://slack.com/oauth/authorize"", ""token"":""https://slack.com/api/oauth.access"",""resource"":""https://slack.com/api/users.profile.get"", ""guide"":""https://guides.vendor.example/guide-to-configure-slack-as-oauth-server/""},
 

@@ -193,7 +193,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                             arrjwt[1] += "=";
                         }
                     }
-                    resowner = Encoding.UTF8.GetString(Convert.FromBase64String(arrjwt[1]));                 
+                    resowner = Encoding.UTF8.GetString(Convert.FromBase64String(arrjwt[1].Replace('-', '+').Replace('_', '/')));                 
                     JavaScriptSerializer js = new JavaScriptSerializer();
                     return js.Deserialize<dynamic>(resowner);
                 }          

@@ -53,7 +53,7 @@ namespace telnevo.Modules.oauthclientsso.Models
             return new List<SelectListItem>
             {
                 new SelectListItem {Text = "Subscribers", Value = "Subscribers"},
-                new SelectListItem {Text = "Registred Users", Value = "Registred Users"},
+                new SelectListItem {Text = "Registered Users", Value = "Registered Users"},
                 new SelectListItem {Text = "Administrators", Value = "Administrators"},
                 new SelectListItem {Text = "Translator", Value = "Translator (en-US)"},
                 new SelectListItem {Text = "Unverified Users", Value = "Unverified Users"}
