@@ -3,7 +3,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using System.Web.Compilation;
 using System.Web.Http;
@@ -15,9 +19,24 @@ namespace DotNetNuke.Web
 {
     public class SiteApplication : HttpApplication
     {
+        private static readonly PropertyInfo headersSent = typeof(HttpResponse).GetProperty("HeadersSent", BindingFlags.Instance | BindingFlags.NonPublic);
+
         protected void Application_Start()
         {
+            GlobalConfiguration.Configuration.MessageHandlers.Add(new ResponseEnd());
             RegisterRoutes(RouteTable.Routes, BuildManager.GetReferencedAssemblies().Cast<Assembly>());
+        }
+
+        /// <summary>
+        /// Web API failing to answer after an action sent its own answer (see ResponseEnd) is
+        /// not an error of the request.
+        /// </summary>
+        protected void Application_Error()
+        {
+            if ((bool)headersSent.GetValue(Response))
+            {
+                Server.ClearError();
+            }
         }
 
         /// <summary>
@@ -48,6 +67,24 @@ namespace DotNetNuke.Web
             catch (ReflectionTypeLoadException e)
             {
                 return e.Types.Where(type => type != null);
+            }
+        }
+
+        /// <summary>
+        /// HttpResponse.End() in a Web API action, as on .NET: it never aborts the thread, and
+        /// what the action had written on the ASP.NET response by then (a redirect, or text) is
+        /// what the browser gets, with nothing after it. Mono aborts the thread only when the
+        /// action happens to run inside BeginProcessRequest, and sends nothing at End().
+        /// </summary>
+        private class ResponseEnd : DelegatingHandler
+        {
+            private static readonly MethodInfo endTimeoutPossible = typeof(HttpContext).GetMethod("EndTimeoutPossible", BindingFlags.Instance | BindingFlags.NonPublic);
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                endTimeoutPossible.Invoke(HttpContext.Current, null);
+                HttpContext.Current.Response.BufferOutput = false;
+                return base.SendAsync(request, cancellationToken);
             }
         }
 

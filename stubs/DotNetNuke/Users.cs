@@ -88,6 +88,10 @@ namespace DotNetNuke.Entities.Users
         /// <summary>Stores a copy of the user under a new UserID, which is set on the user.</summary>
         public static UserCreateStatus CreateUser(ref UserInfo user)
         {
+            if (string.IsNullOrWhiteSpace(user.Username))
+            {
+                return UserCreateStatus.InvalidUserName;
+            }
             lock (users)
             {
                 if (GetUserByName(user.PortalID, user.Username) != null)
@@ -139,7 +143,8 @@ namespace DotNetNuke.Security.Membership
     public enum UserCreateStatus
     {
         Success,
-        DuplicateUserName
+        DuplicateUserName,
+        InvalidUserName
     }
 }
 
