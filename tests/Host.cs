@@ -56,9 +56,9 @@ namespace telnevo.Modules.oauthclientsso.Tests
 
         /// <summary>The controller as the host hands it a request.</summary>
         /// <summary>An app saved as the settings form posts it.</summary>
-        public static Settings App(string name, string displayName, string endpoints = "")
+        public static Settings App(string name, string displayName, string provider = "")
         {
-            return new Settings { appname = name, displayappname = displayName, apptype = "oauth", clientid = "id", clientsecret = "secret", scope = "", authorize_endpoint = endpoints, token_endpoint = endpoints, resource_endpoipnt = endpoints };
+            return new Settings { appname = name, displayappname = displayName, apptype = "oauth", clientid = "id", clientsecret = "secret", scope = "email", authorize_endpoint = provider + "/authorize", token_endpoint = provider + "/token", resource_endpoipnt = provider + "/resource" };
         }
 
         public void Save(params Settings[] apps)

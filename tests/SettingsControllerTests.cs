@@ -37,7 +37,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
         [Fact]
         public void StoredAppIsListedThenOpenedWithItsValues()
         {
-            Save(App("MyApp", "My App", "http://127.0.0.1:1/x"));
+            Save(App("MyApp", "My App", "http://127.0.0.1:1"));
 
             ViewResult list = Get("Settings");
             Assert.Equal("AppsList", list.ViewName);
@@ -47,7 +47,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
             ViewResult form = Get("Settings");
             var settings = (Settings)form.Model;
             Assert.Equal("", form.ViewName);
-            Assert.Equal(new[] { "myapp", "My App", "id", "secret", "http://127.0.0.1:1/x", "Subscribers" },
+            Assert.Equal(new[] { "myapp", "My App", "id", "secret", "http://127.0.0.1:1/resource", "Subscribers" },
                 new[] { settings.appname, settings.displayappname, settings.clientid, settings.clientsecret, settings.resource_endpoipnt, settings.selectedrole });
             Assert.True(settings.disabled);
             Assert.Equal("AppsList", Get("Settings").ViewName);
