@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -54,7 +53,6 @@ namespace telnevo.Modules.oauthclientsso.Tests
             return action();
         }
 
-        /// <summary>The controller as the host hands it a request.</summary>
         /// <summary>An app saved as the settings form posts it.</summary>
         public static Settings App(string name, string displayName, string provider = "")
         {
@@ -73,6 +71,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
             return ((IEnumerable<Item>)view.Model).ToArray();
         }
 
+        /// <summary>The controller as the host hands it a request.</summary>
         public T Controller<T>(T controller) where T : Controller
         {
             var request = new RequestContext(new HttpContextWrapper(Context), new RouteData());

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Specialized;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -52,8 +51,8 @@ namespace telnevo.Modules.oauthclientsso.Tests
         /// <summary>The visitor clicks the app's login button, answers the provider, and comes back to the callback.</summary>
         private string SignIn(string appname, string username, string decision = "allow", string option = "oauthredirect")
         {
-            var login = (RedirectResult)Request("/Item/AppLogin", "appname=" + appname + "&redirectto=" + Uri.EscapeDataString(Site + "/"), () => Controller(new ItemController()).AppLogin());
-            string sso = option == "testconfig" ? "/SSO/sso?option=testconfig&appname=" + appname : login.Url;
+            string sso = option == "testconfig" ? "/SSO/sso?option=testconfig&appname=" + appname
+                : ((RedirectResult)Request("/Item/AppLogin", "appname=" + appname + "&redirectto=" + Uri.EscapeDataString(Site + "/"), () => Controller(new ItemController()).AppLogin())).Url;
             Request(sso.Split('?')[0], sso.Split('?')[1], () => { Controller(new SSOController()).sso(); return 0; });
             redirectUri = Context.Response.Cookies["redirect_uri"];
             HttpCookie testconfig = Context.Response.Cookies["testconfig"];

@@ -98,7 +98,6 @@ namespace DotNetNuke.Services.Log.EventLog
 {
     public interface IEventLogController
     {
-        void AddLog(string name, string value, PortalSettings portalSettings, int userID, EventLogController.EventLogType logType);
     }
 
     /// <summary>Writes each entry as one line to standard error.</summary>
