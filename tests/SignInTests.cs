@@ -56,6 +56,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
             Request(sso.Split('?')[0], sso.Split('?')[1], () => { Controller(new SSOController()).sso(); return 0; });
             redirectUri = Context.Response.Cookies["redirect_uri"];
             HttpCookie testconfig = Context.Response.Cookies["testconfig"];
+            Assert.StartsWith(provider + "/authorize?", Context.Response.RedirectLocation);
             authorize = HttpUtility.ParseQueryString(new Uri(Context.Response.RedirectLocation).Query);
 
             var form = new StringBuilder("decision=" + decision + "&username=" + Uri.EscapeDataString(username) + "&email=" + username + "%40example.test");
