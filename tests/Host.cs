@@ -64,6 +64,16 @@ namespace telnevo.Modules.oauthclientsso.Tests
             Request("/Settings/Settings", "", () => apps.Select(app => Controller(new SettingsController()).Settings(app)).ToList());
         }
 
+        /// <summary>SettingsController's CreateApp, GetPage or Settings GET, as the browser opens it.</summary>
+        public ViewResult Get(string action, string query = "")
+        {
+            return Request("/Settings/" + action, query, () =>
+            {
+                var controller = Controller(new SettingsController());
+                return (ViewResult)(action == "CreateApp" ? controller.CreateApp() : action == "GetPage" ? controller.GetPage() : controller.Settings());
+            });
+        }
+
         /// <summary>The module's login buttons, as Item/Index shows them.</summary>
         public Item[] Index()
         {

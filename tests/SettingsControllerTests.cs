@@ -7,15 +7,6 @@ namespace telnevo.Modules.oauthclientsso.Tests
 {
     public class SettingsControllerTests : Host
     {
-        private ViewResult Get(string action, string query = "")
-        {
-            return Request("/Settings/" + action, query, () =>
-            {
-                var controller = Controller(new SettingsController());
-                return (ViewResult)(action == "CreateApp" ? controller.CreateApp() : action == "GetPage" ? controller.GetPage() : controller.Settings());
-            });
-        }
-
         [Fact]
         public void CatalogueEntryOpensTheSettingsPageFilledFromIt()
         {

@@ -40,8 +40,8 @@ namespace telnevo.Modules.oauthclientsso.Tests
         private void Configure(Settings app, string usernameAttribute)
         {
             Save(app);
-            Request("/Settings/GetPage", "appname=" + app.appname.ToLower(), () => Controller(new SettingsController()).GetPage());
-            var stored = (Settings)((ViewResult)Request("/Settings/Settings", "", () => Controller(new SettingsController()).Settings())).Model;
+            Get("GetPage", "appname=" + app.appname.ToLower());
+            var stored = (Settings)Get("Settings").Model;
             stored.username = usernameAttribute;
             stored.email = "email";
             stored.selectedrole = "Registered Users";
@@ -130,8 +130,8 @@ namespace telnevo.Modules.oauthclientsso.Tests
         [Fact]
         public void OpenIdConnectAppFromTheCatalogueTakesTheAttributesFromTheIdToken()
         {
-            Request("/Settings/CreateApp", "defappname=keycloak", () => Controller(new SettingsController()).CreateApp());
-            var app = (Settings)((ViewResult)Request("/Settings/Settings", "", () => Controller(new SettingsController()).Settings())).Model;
+            Get("CreateApp", "defappname=keycloak");
+            var app = (Settings)Get("Settings").Model;
             app.appname = "Oidc";
             app.displayappname = "OpenID";
             app.clientid = "id";
