@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Web;
+using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
 using DotNetNuke.Web;
@@ -53,6 +55,26 @@ namespace telnevo.Modules.oauthclientsso.Tests
             return action();
         }
 
+        /// <summary>
+        /// The action as MVC runs it for a request with this method: its selectors and filters
+        /// first. With token, the request posts the anti-forgery field and cookie that a form of
+        /// the module's pages holds. False when no action answers the method.
+        /// </summary>
+        public bool Invoke(Controller controller, string action, string method, string query, bool token = false)
+        {
+            string form = "", cookies = "";
+            if (token)
+            {
+                string field = Request("/", "", () => new HtmlHelper(new ViewContext(), new ViewPage()).AntiForgeryToken().ToHtmlString());
+                form = "__RequestVerificationToken=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(field.Split('"')[5]));
+                cookies = Context.Response.Cookies[0].Name + "=" + Context.Response.Cookies[0].Value;
+            }
+            Output = new StringWriter();
+            Context = new HttpContext(new WorkerRequest(action, query, method, form, cookies, Output));
+            HttpContext.Current = Context;
+            return controller.ActionInvoker.InvokeAction(Controller(controller).ControllerContext, action);
+        }
+
         /// <summary>An app saved as the settings form posts it.</summary>
         public static Settings App(string name, string displayName, string provider = "")
         {
@@ -88,6 +110,41 @@ namespace telnevo.Modules.oauthclientsso.Tests
             controller.ControllerContext = new ControllerContext(request, controller);
             controller.Url = new UrlHelper(request, RouteTable.Routes);
             return controller;
+        }
+
+        /// <summary>A request as the web server hands it to ASP.NET, with its method, form and cookies.</summary>
+        private class WorkerRequest : SimpleWorkerRequest
+        {
+            private readonly string method;
+            private readonly byte[] form;
+            private readonly string cookies;
+
+            public WorkerRequest(string page, string query, string method, string form, string cookies, TextWriter output) : base(page, query, output)
+            {
+                this.method = method;
+                this.form = Encoding.UTF8.GetBytes(form);
+                this.cookies = cookies;
+            }
+
+            public override string GetHttpVerbName()
+            {
+                return method;
+            }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                return index == HeaderContentType ? "application/x-www-form-urlencoded" : index == HeaderContentLength ? form.Length.ToString() : index == HeaderCookie ? cookies : base.GetKnownRequestHeader(index);
+            }
+
+            public override byte[] GetPreloadedEntityBody()
+            {
+                return form;
+            }
+
+            public override bool IsEntireEntityBodyIsPreloaded()
+            {
+                return true;
+            }
         }
     }
 }

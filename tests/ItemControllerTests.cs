@@ -20,7 +20,12 @@ namespace telnevo.Modules.oauthclientsso.Tests
                 Assert.Equal(new[] { "First App:first", "Second App:second" }, Index().Select(item => item.ItemName + ":" + item.ItemDescription));
             }
 
-            Request("/Item/Delete", "itemId=" + Index()[0].ItemId, () => Controller(new ItemController()).Delete(Index()[0].ItemId));
+            // Delete takes only the page's form, posted with its anti-forgery token.
+            string first = "itemId=" + Index()[0].ItemId;
+            Assert.False(Invoke(new ItemController(), "Delete", "GET", first));
+            Assert.Throws<HttpAntiForgeryException>(() => Invoke(new ItemController(), "Delete", "POST", first));
+            Assert.Equal(2, Index().Length);
+            Assert.True(Invoke(new ItemController(), "Delete", "POST", first, token: true));
             Assert.Equal(new[] { "second" }, Index().Select(item => item.ItemDescription));
         }
     }

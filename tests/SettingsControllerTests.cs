@@ -51,8 +51,12 @@ namespace telnevo.Modules.oauthclientsso.Tests
             Request("/Item/Edit", "", () => Controller(new ItemController()).Edit(new Item { ModuleId = 1 }));
             Assert.Single(Index());
 
-            var result = Request("/Settings/DeleteConfig", "", () => Controller(new SettingsController()).DeleteConfig());
-            Assert.Equal("~/", ((RedirectResult)result).Url);
+            // Only the list's form, posted with its anti-forgery token, deletes.
+            Assert.False(Invoke(new SettingsController(), "DeleteConfig", "GET", ""));
+            Assert.Throws<HttpAntiForgeryException>(() => Invoke(new SettingsController(), "DeleteConfig", "POST", ""));
+            Assert.Equal("AppsList", Get("Settings").ViewName);
+            Assert.True(Invoke(new SettingsController(), "DeleteConfig", "POST", "", token: true));
+            Assert.Equal("/", Context.Response.RedirectLocation);
             Assert.Equal("Apps", Get("Settings").ViewName);
             Assert.Empty(Index());
         }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using DotNetNuke.Entities.Users;
+using DotNetNuke.Security;
 using DotNetNuke.Framework.JavaScriptLibraries;
 using DotNetNuke.Web.Mvc.Framework.ActionFilters;
 using DotNetNuke.Web.Mvc.Framework.Controllers;
@@ -23,6 +24,9 @@ namespace telnevo.Modules.oauthclientsso.Controllers
         private DotNetNuke.Services.Log.EventLog.EventLogController _ec = new EventLogController();
         private static readonly IEventLogController eventLog = new EventLogController();
       
+        [HttpPost]
+        [DotNetNuke.Web.Mvc.Framework.ActionFilters.ValidateAntiForgeryToken]
+        [DnnModuleAuthorize(AccessLevel = SecurityAccessLevel.Edit)]
         public ActionResult Delete(int itemId)
         {
             cnt = cnt + 1;

@@ -84,6 +84,8 @@ namespace telnevo.Modules.oauthclientsso.Controllers
                 return RedirectToDefaultRoute();
         }
 
+        [HttpPost]
+        [DotNetNuke.Web.Mvc.Framework.ActionFilters.ValidateAntiForgeryToken]
         public ActionResult DeleteConfig()
         {
             string appname = Request.QueryString["appname"];
