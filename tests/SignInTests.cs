@@ -48,14 +48,18 @@ namespace telnevo.Modules.oauthclientsso.Tests
             Save(stored);
         }
 
-        /// <summary>The visitor clicks the app's login button, answers the provider, and comes back to the callback.</summary>
-        private string SignIn(string appname, string username, string decision = "allow", string option = "oauthredirect")
+        /// <summary>
+        /// The visitor clicks the app's login button, answers the provider, and comes back to the
+        /// callback; or, when not sameBrowser, another browser is sent to that callback.
+        /// </summary>
+        private string SignIn(string appname, string username, string decision = "allow", string option = "oauthredirect", bool sameBrowser = true)
         {
             string sso = option == "testconfig" ? "/SSO/sso?option=testconfig&appname=" + appname
                 : ((RedirectResult)Request("/Item/AppLogin", "appname=" + appname + "&redirectto=" + Uri.EscapeDataString(Site + "/"), () => Controller(new ItemController()).AppLogin())).Url;
             Request(sso.Split('?')[0], sso.Split('?')[1], () => { Controller(new SSOController()).sso(); return 0; });
             redirectUri = Context.Response.Cookies["redirect_uri"];
             HttpCookie testconfig = Context.Response.Cookies["testconfig"];
+            HttpCookie state = Context.Response.Cookies["oauth_state"];
             Assert.StartsWith(provider + "/authorize?", Context.Response.RedirectLocation);
             authorize = HttpUtility.ParseQueryString(new Uri(Context.Response.RedirectLocation).Query);
 
@@ -77,7 +81,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
             {
                 callback = response.Headers["Location"];
             }
-            return Callback(new Uri(callback).Query.TrimStart('?'), redirectUri, testconfig);
+            return sameBrowser ? Callback(new Uri(callback).Query.TrimStart('?'), redirectUri, testconfig, state) : Callback(new Uri(callback).Query.TrimStart('?'));
         }
 
         /// <summary>ResponseController as the site's Web API runs it: the answer, after what the module wrote itself.</summary>
@@ -125,6 +129,22 @@ namespace telnevo.Modules.oauthclientsso.Tests
             SignIn("myapp", "root");
             Assert.True(User("root").IsInRole("Administrators"));
             Assert.False(User("root").IsInRole("Registered Users"));
+        }
+
+        [Fact]
+        public void StateReachesTheProviderIntactAndOnlyTheBrowserThatSentItIsSignedIn()
+        {
+            Configure(App("MyApp", "My App", provider), "preferred_username");
+
+            // The random state holds '+' or '/' in about one redirect of three.
+            for (int redirect = 0; redirect < 16; redirect++)
+            {
+                Request("/SSO/sso", "option=oauthredirect&appname=myapp&redirectto=%2F", () => { Controller(new SSOController()).sso(); return 0; });
+                Assert.Equal(Context.Response.Cookies["oauth_state"].Value, HttpUtility.ParseQueryString(new Uri(Context.Response.RedirectLocation).Query)["state"]);
+            }
+
+            Assert.Equal("Invalid state received.", SignIn("myapp", "mallory", sameBrowser: false));
+            Assert.Null(User("mallory"));
         }
 
         [Fact]

@@ -80,13 +80,14 @@ namespace telnevo.Modules.oauthclientsso.Controllers
 
 
                 string sate = Convert.ToBase64String(userBytes).Replace("=","") + "_" + Convert.ToBase64String(UTF8Encoding.UTF8.GetBytes(appname));
+                System.Web.HttpContext.Current.Response.SetCookie(new HttpCookie("oauth_state", sate));
                 string respon_type = "code";
                 string clientid = customAppConfigs["clientid"];
                 string scope = customAppConfigs["scope"];
                 string redirecturl = customAppConfigs["redirecturl"];
                 string authorizeUrl = customAppConfigs["authorize_endpoint"];
                 string firstChar = authorizeUrl.Contains("?") ? "&" : "?";
-                        string redirectURL11 = authorizeUrl + firstChar + "client_id=" + clientid + "&scope=" + scope + "&redirect_uri=" + redirecturl + "&response_type=" + respon_type +"&state=" + sate;
+                        string redirectURL11 = authorizeUrl + firstChar + "client_id=" + HttpUtility.UrlEncode(clientid) + "&scope=" + HttpUtility.UrlEncode(scope) + "&redirect_uri=" + HttpUtility.UrlEncode(redirecturl) + "&response_type=" + respon_type +"&state=" + HttpUtility.UrlEncode(sate);
 
                 Response.Redirect(redirectURL11);
                 Response.End();

@@ -128,7 +128,7 @@ namespace telnevo.Modules.oauthclientsso.Models
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             using (StreamWriter streamWriter = new StreamWriter(request.GetRequestStream()))
             {
-                string json = System.String.Format("&redirect_uri={2}&grant_type={0}&client_id={1}&client_secret={3}&code={4}", granttype, clientid, redirecturi, clientsecret, authcode);
+                string json = System.String.Format("&redirect_uri={2}&grant_type={0}&client_id={1}&client_secret={3}&code={4}", HttpUtility.UrlEncode(granttype), HttpUtility.UrlEncode(clientid), HttpUtility.UrlEncode(redirecturi), HttpUtility.UrlEncode(clientsecret), HttpUtility.UrlEncode(authcode));
                 streamWriter.Write(json);
                 streamWriter.Flush();
                 streamWriter.Close();

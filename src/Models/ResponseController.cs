@@ -25,6 +25,10 @@ namespace telnevo.Modules.oauthclientsso.Models
             if (!(String.IsNullOrEmpty(HttpContext.Current.Request["code"])) && !(String.IsNullOrEmpty(HttpContext.Current.Request["state"])))
             {
                 string state = HttpContext.Current.Request["state"];
+                if (HttpContext.Current.Request.Cookies["oauth_state"] == null || HttpContext.Current.Request.Cookies["oauth_state"].Value != state)
+                {
+                    return Request.CreateResponse(HttpStatusCode.OK, "Invalid state received.");
+                }
                 string appname = Encoding.UTF8.GetString(Convert.FromBase64String(state.Split('_')[1]));
                 if (String.IsNullOrEmpty(appname))
                 {
