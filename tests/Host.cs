@@ -7,6 +7,7 @@ using System.Web;
 using System.Web.Hosting;
 using System.Web.Mvc;
 using System.Web.Routing;
+using DotNetNuke.Entities.Portals;
 using DotNetNuke.Web;
 using telnevo.Modules.oauthclientsso.Controllers;
 using telnevo.Modules.oauthclientsso.Models;
@@ -42,6 +43,9 @@ namespace telnevo.Modules.oauthclientsso.Tests
 
         public StringWriter Output { get; private set; }
 
+        /// <summary>The portal that the host finds for the requests; with none, the site's one portal.</summary>
+        public PortalSettings Portal { get; set; }
+
         /// <summary>Runs action as the request path?query, with the given cookies.</summary>
         public T Request<T>(string path, string query, Func<T> action, params HttpCookie[] cookies)
         {
@@ -51,6 +55,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
             {
                 Context.Request.Cookies.Add(cookie);
             }
+            Context.Items["PortalSettings"] = Portal;
             HttpContext.Current = Context;
             return action();
         }
@@ -71,6 +76,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
             }
             Output = new StringWriter();
             Context = new HttpContext(new WorkerRequest(action, query, method, form, cookies, Output));
+            Context.Items["PortalSettings"] = Portal;
             HttpContext.Current = Context;
             return controller.ActionInvoker.InvokeAction(Controller(controller).ControllerContext, action);
         }

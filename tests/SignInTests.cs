@@ -9,6 +9,7 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.Hosting;
 using System.Web.Mvc;
+using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
 using Newtonsoft.Json;
@@ -145,6 +146,20 @@ namespace telnevo.Modules.oauthclientsso.Tests
 
             Assert.Equal("Invalid state received.", SignIn("myapp", "mallory", sameBrowser: false));
             Assert.Null(User("mallory"));
+        }
+
+        [Fact]
+        public void SecondPortalKeepsItsOwnAppsAndUsers()
+        {
+            Portal = new PortalSettings { PortalId = 1, PortalName = "Second Website" };
+            Configure(App("MyApp", "My App", provider), "preferred_username");
+            SignIn("myapp", "judy");
+            Assert.Equal(Site + "/", Context.Response.RedirectLocation);
+            Assert.NotNull(UserController.GetUserByName(1, "judy"));
+            Assert.Null(User("judy"));
+
+            Portal = null;
+            Assert.Equal("Apps", Get("Settings").ViewName);
         }
 
         [Fact]

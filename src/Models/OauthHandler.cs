@@ -29,7 +29,7 @@ namespace telnevo.Modules.oauthclientsso.Models
     {
         private static readonly IEventLogController eventLog = new EventLogController();
         private EventLogController _ec = new EventLogController();
-        private PortalSettings ps = new PortalSettings();
+        private PortalSettings ps = PortalSettings.Current;
 
         public string getAccessToken(string code, Dictionary<string,string> currentapp)
         {           

@@ -13,13 +13,13 @@ namespace telnevo.Modules.oauthclientsso.Models
     {
         public static void updateSettings(String key, String value)
         {
-            var portalSettings = new PortalSettings();
+            var portalSettings = PortalSettings.Current;
             PortalController.UpdatePortalSetting(portalSettings.PortalId, "MO_Oauth_" + key, value);
         }
 
         public static String getSettings(String key)
         {
-            var portalSettings = new PortalSettings();
+            var portalSettings = PortalSettings.Current;
             var value = Null.NullString;
             if (ServiceLocator<IPortalController, PortalController>.Instance.GetPortalSettings(portalSettings.PortalId).TryGetValue("MO_Oauth_" + key, out value))
             {

@@ -2,6 +2,7 @@
 // (kept in memory for the life of the process), page URLs and the event log.
 using System;
 using System.Collections.Generic;
+using System.Web;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Framework;
 
@@ -13,6 +14,15 @@ namespace DotNetNuke.Entities.Portals
         public int PortalId { get; set; } = 0;
 
         public string PortalName { get; set; } = "My Website";
+
+        /// <summary>
+        /// The request's portal: the one the host put in HttpContext.Items["PortalSettings"];
+        /// with none, the site's one portal.
+        /// </summary>
+        public static PortalSettings Current
+        {
+            get { return (HttpContext.Current == null ? null : HttpContext.Current.Items["PortalSettings"] as PortalSettings) ?? new PortalSettings(); }
+        }
     }
 
     public interface IPortalController

@@ -38,7 +38,10 @@ namespace DotNetNuke.Web.Mvc.Framework.Controllers
             get { return new ModuleInstanceContext { ModuleId = ActiveModule.ModuleID }; }
         }
 
-        public PortalSettings PortalSettings { get; } = new PortalSettings();
+        public PortalSettings PortalSettings
+        {
+            get { return PortalSettings.Current; }
+        }
 
         /// <summary>The signed-in user; UserID -1 when nobody is signed in.</summary>
         public new UserInfo User
