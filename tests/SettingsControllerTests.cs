@@ -1,4 +1,6 @@
+using System;
 using System.Web.Mvc;
+using Newtonsoft.Json;
 using telnevo.Modules.oauthclientsso.Controllers;
 using telnevo.Modules.oauthclientsso.Models;
 using Xunit;
@@ -42,6 +44,18 @@ namespace telnevo.Modules.oauthclientsso.Tests
                 new[] { settings.appname, settings.displayappname, settings.clientid, settings.clientsecret, settings.resource_endpoipnt, settings.selectedrole });
             Assert.True(settings.disabled);
             Assert.Equal("AppsList", Get("Settings").ViewName);
+        }
+
+        [Fact]
+        public void SaveThatCannotBeStoredFailsAndLeavesTheStoredList()
+        {
+            Save(App("", "First"));
+            Assert.Throws<ArgumentException>(() => Save(App("", "Second")));
+            Assert.Equal("First", Configuration.getCurrentAppConfig("")["displayappname"]);
+
+            Utils.updateSettings("appslist", "{");
+            Assert.ThrowsAny<JsonException>(() => Save(App("MyApp", "My App")));
+            Assert.Equal("{", Utils.getSettings("appslist"));
         }
 
         [Fact]

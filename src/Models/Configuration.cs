@@ -205,13 +205,13 @@ namespace telnevo.Modules.oauthclientsso.Models
 							dd.Add("selectedprotocol", "Oauth");
 							appset.Add(appname, dd);
 							}catch(Exception e){
-								
+								throw;
 							}
 					}
                 }
                 catch (Exception ex)
                 {
-                   
+                    throw;
                 }
             }
             else
