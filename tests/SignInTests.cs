@@ -9,6 +9,7 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.Hosting;
 using System.Web.Mvc;
+using System.Web.Script.Serialization;
 using DotNetNuke.Entities.Portals;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Roles;
@@ -160,6 +161,14 @@ namespace telnevo.Modules.oauthclientsso.Tests
 
             Portal = null;
             Assert.Equal("Apps", Get("Settings").ViewName);
+        }
+
+        [Fact]
+        public void AttributeIsFoundAfterANestedObject()
+        {
+            dynamic owner = new JavaScriptSerializer().Deserialize<dynamic>("{\"address\":{\"country\":\"NL\"},\"preferred_username\":\"ken\",\"org\":{\"unit\":{\"id\":\"7\"}}}");
+            Assert.Equal("ken", new OauthHandler().getNestedAttribute("preferred_username", owner));
+            Assert.Equal("7", new OauthHandler().getNestedAttribute("id", owner));
         }
 
         [Fact]

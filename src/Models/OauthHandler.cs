@@ -200,7 +200,7 @@ namespace telnevo.Modules.oauthclientsso.Models
             }
             catch (Exception ex)
             {
-                    HttpContext.Current.Response.Write("Invalid Idtoken Received" + "<br>" + "idtoken=" + HttpUtility.HtmlEncode(arrjwt[1]));
+                    HttpContext.Current.Response.Write("Invalid Idtoken Received" + "<br>" + "idtoken=" + HttpUtility.HtmlEncode(arrjwt.Length > 1 ? arrjwt[1] : idtoken));
                     HttpContext.Current.Response.End();
                 
 
@@ -312,7 +312,6 @@ namespace telnevo.Modules.oauthclientsso.Models
                     objUser.DisplayName = displayname;
                     objUser.Email = email;                  
                     objUser.Membership.Password = UserController.GeneratePassword(12).ToString();
-                    DotNetNuke.Entities.Users.UserController.UserLogin(ps.PortalId, objUser, ps.PortalName, "", false);
                     if (UserController.CreateUser(ref objUser) == UserCreateStatus.Success)
                     {
 
@@ -326,7 +325,8 @@ namespace telnevo.Modules.oauthclientsso.Models
 
                     objUser.PortalID = ps.PortalId;
                     objUser.DisplayName = displayname;
-                    objUser.Email = email;
+                    if (!String.IsNullOrEmpty(email))
+                        objUser.Email = email;
                     RoleMappingHandler(newuserobj, currentapp["selectedrole"], objUser, DateTime.MaxValue);
                     
                     if (objUser != null)
@@ -346,7 +346,7 @@ namespace telnevo.Modules.oauthclientsso.Models
             }
             catch (Exception ex)
             {
-                HttpContext.Current.Response.Write("Exception="+HttpUtility.HtmlEncode(ex.Message) + "<br>stacktrace=" + HttpUtility.HtmlEncode(ex.StackTrace));
+                HttpContext.Current.Response.Write("Exception="+HttpUtility.HtmlEncode(ex.Message));
                 HttpContext.Current.Response.End();
             }
             
@@ -399,7 +399,9 @@ namespace telnevo.Modules.oauthclientsso.Models
                 {
                     if (att.Value is Dictionary<string, dynamic>)
                     {
-                        return getNestedAttribute(key, att.Value);
+                        string nested = getNestedAttribute(key, att.Value);
+                        if (!String.IsNullOrEmpty(nested))
+                            return nested;
                     }
                     else if (att.Key == key)
                     {

@@ -48,7 +48,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                             profile = handler.getResourceOwnerFromIdtoken(idToken,config);
                         }catch (Exception e)
                         {
-
+                            return Request.CreateResponse(HttpStatusCode.OK, "Error<br>" + HttpUtility.HtmlEncode(e.Message));
                         }
                     }else
                     {   
@@ -93,7 +93,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                             response = (string)handler.handlesso(config, profile);
                         }catch(Exception e)
                         {
-
+                            return Request.CreateResponse(HttpStatusCode.OK, "Error<br>" + HttpUtility.HtmlEncode(e.Message));
                         }
                         return Request.CreateResponse(HttpStatusCode.OK, response);
                     }
