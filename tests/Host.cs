@@ -50,13 +50,11 @@ namespace telnevo.Modules.oauthclientsso.Tests
         public T Request<T>(string path, string query, Func<T> action, params HttpCookie[] cookies)
         {
             Output = new StringWriter();
-            Context = new HttpContext(new HttpRequest("", Site + path, query), new HttpResponse(Output));
+            Enter(new HttpContext(new HttpRequest("", Site + path, query), new HttpResponse(Output)));
             foreach (HttpCookie cookie in cookies)
             {
                 Context.Request.Cookies.Add(cookie);
             }
-            Context.Items["PortalSettings"] = Portal;
-            HttpContext.Current = Context;
             return action();
         }
 
@@ -75,9 +73,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
                 cookies = Context.Response.Cookies[0].Name + "=" + Context.Response.Cookies[0].Value;
             }
             Output = new StringWriter();
-            Context = new HttpContext(new WorkerRequest(action, query, method, form, cookies, Output));
-            Context.Items["PortalSettings"] = Portal;
-            HttpContext.Current = Context;
+            Enter(new HttpContext(new WorkerRequest(action, query, method, form, cookies, Output)));
             return controller.ActionInvoker.InvokeAction(Controller(controller).ControllerContext, action);
         }
 
@@ -116,6 +112,14 @@ namespace telnevo.Modules.oauthclientsso.Tests
             controller.ControllerContext = new ControllerContext(request, controller);
             controller.Url = new UrlHelper(request, RouteTable.Routes);
             return controller;
+        }
+
+        /// <summary>The request is the current one, on the test's portal.</summary>
+        private void Enter(HttpContext context)
+        {
+            Context = context;
+            Context.Items["PortalSettings"] = Portal;
+            HttpContext.Current = Context;
         }
 
         /// <summary>A request as the web server hands it to ASP.NET, with its method, form and cookies.</summary>

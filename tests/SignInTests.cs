@@ -83,7 +83,7 @@ namespace telnevo.Modules.oauthclientsso.Tests
             {
                 callback = response.Headers["Location"];
             }
-            return sameBrowser ? Callback(new Uri(callback).Query.TrimStart('?'), redirectUri, testconfig, state) : Callback(new Uri(callback).Query.TrimStart('?'));
+            return Callback(new Uri(callback).Query.TrimStart('?'), sameBrowser ? new[] { redirectUri, testconfig, state } : new HttpCookie[0]);
         }
 
         /// <summary>ResponseController as the site's Web API runs it: the answer, after what the module wrote itself.</summary>
