@@ -60,8 +60,8 @@ namespace telnevo.Modules.oauthclientsso.Controllers
         {
 
             IEnumerable<Item> appitems = ServiceLocator<IItemManager, ItemManager>.Instance.GetItems(ModuleContext.ModuleId);
-            string count1 = telnevo.Modules.oauthclientsso.Models.Utils.getSettings("appscount");
-            if (count1 != "1")
+            string appscount = telnevo.Modules.oauthclientsso.Models.Utils.getSettings("appscount");
+            if (appscount != "1")
             {
                 string appslist = telnevo.Modules.oauthclientsso.Models.Utils.getSettings("appslist");
                 Dictionary<string, Dictionary<string, string>> dict = null;

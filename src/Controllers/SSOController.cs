@@ -72,24 +72,24 @@ namespace telnevo.Modules.oauthclientsso.Controllers
             Dictionary<string, string> customAppConfigs = telnevo.Modules.oauthclientsso.Models.Configuration.getCurrentAppConfig(appname);
             
             
-                byte[] userBytes = new byte[16];
+                byte[] randomBytes = new byte[16];
                 using (System.Security.Cryptography.RandomNumberGenerator rng = System.Security.Cryptography.RandomNumberGenerator.Create())
                 {
-                    rng.GetBytes(userBytes);
+                    rng.GetBytes(randomBytes);
                 }
 
 
-                string sate = Convert.ToBase64String(userBytes).Replace("=","") + "_" + Convert.ToBase64String(UTF8Encoding.UTF8.GetBytes(appname));
-                System.Web.HttpContext.Current.Response.SetCookie(new HttpCookie("oauth_state", sate));
-                string respon_type = "code";
+                string state = Convert.ToBase64String(randomBytes).Replace("=","") + "_" + Convert.ToBase64String(UTF8Encoding.UTF8.GetBytes(appname));
+                System.Web.HttpContext.Current.Response.SetCookie(new HttpCookie("oauth_state", state));
+                string response_type = "code";
                 string clientid = customAppConfigs["clientid"];
                 string scope = customAppConfigs["scope"];
                 string redirecturl = customAppConfigs["redirecturl"];
                 string authorizeUrl = customAppConfigs["authorize_endpoint"];
                 string firstChar = authorizeUrl.Contains("?") ? "&" : "?";
-                        string redirectURL11 = authorizeUrl + firstChar + "client_id=" + HttpUtility.UrlEncode(clientid) + "&scope=" + HttpUtility.UrlEncode(scope) + "&redirect_uri=" + HttpUtility.UrlEncode(redirecturl) + "&response_type=" + respon_type +"&state=" + HttpUtility.UrlEncode(sate);
+                        string authorizeRequestUrl = authorizeUrl + firstChar + "client_id=" + HttpUtility.UrlEncode(clientid) + "&scope=" + HttpUtility.UrlEncode(scope) + "&redirect_uri=" + HttpUtility.UrlEncode(redirecturl) + "&response_type=" + response_type +"&state=" + HttpUtility.UrlEncode(state);
 
-                Response.Redirect(redirectURL11);
+                Response.Redirect(authorizeRequestUrl);
                 Response.End();
             
         }
