@@ -36,7 +36,6 @@ namespace telnevo.Modules.oauthclientsso.Models
 
             string redirect_uri = currentapp["redirecturl"];
             string client_id = currentapp["clientid"];
-            string scope = currentapp["scope"];
             string grant_type = "authorization_code";
             string client_secret = currentapp["clientsecret"];
             string token_endpoint = currentapp["token_endpoint"];           
@@ -46,26 +45,26 @@ namespace telnevo.Modules.oauthclientsso.Models
             {
 
                 JavaScriptSerializer js = new JavaScriptSerializer();
-                var userjson = js.Deserialize<dynamic>(jsonbody);
+                var tokenjson = js.Deserialize<dynamic>(jsonbody);
                 string error_description = "";
-                if (userjson.ContainsKey("error_description"))
+                if (tokenjson.ContainsKey("error_description"))
                 { 
-                        error_description = userjson["error_description"];
+                        error_description = tokenjson["error_description"];
                         HttpContext.Current.Response.Write("Error: " + HttpUtility.HtmlEncode(error_description));
                     HttpContext.Current.Response.End();
                     
                 }
-                else if(userjson.ContainsKey("error"))
+                else if(tokenjson.ContainsKey("error"))
                 {
-                        error_description = userjson["error"];
+                        error_description = tokenjson["error"];
                         HttpContext.Current.Response.Write("Error: " + HttpUtility.HtmlEncode(error_description));
                         HttpContext.Current.Response.End();
                     
                  
                     
                 }
-                if(userjson.ContainsKey("access_token"))
-                        return userjson["access_token"];
+                if(tokenjson.ContainsKey("access_token"))
+                        return tokenjson["access_token"];
                     
       
             }
@@ -83,32 +82,31 @@ namespace telnevo.Modules.oauthclientsso.Models
         {
             string redirect_uri = currentapp["redirecturl"];
             string client_id = currentapp["clientid"];
-            string scope = currentapp["scope"];
             string grant_type = "authorization_code";
             string client_secret = currentapp["clientsecret"];
             string token_endpoint = currentapp["token_endpoint"];
 
             string jsonbody = getToken(token_endpoint, grant_type, client_id, client_secret, code, redirect_uri);
             JavaScriptSerializer js = new JavaScriptSerializer();
-            var userjson = js.Deserialize<dynamic>(jsonbody);
+            var tokenjson = js.Deserialize<dynamic>(jsonbody);
             string error_description = "";
-            if (userjson.ContainsKey("error_description"))
+            if (tokenjson.ContainsKey("error_description"))
             {
-                error_description = userjson["error_description"];
+                error_description = tokenjson["error_description"];
                 HttpContext.Current.Response.Write("Error: " + HttpUtility.HtmlEncode(error_description));
                 HttpContext.Current.Response.End();
 
 
             }
-            else if (userjson.ContainsKey("error"))
+            else if (tokenjson.ContainsKey("error"))
             {
-                error_description = userjson["error"];
+                error_description = tokenjson["error"];
                 HttpContext.Current.Response.Write("Error: " + HttpUtility.HtmlEncode(error_description));
                 HttpContext.Current.Response.End();
             }
-            if (userjson.ContainsKey("id_token") && userjson.ContainsKey("access_token"))
+            if (tokenjson.ContainsKey("id_token") && tokenjson.ContainsKey("access_token"))
             {
-                return userjson["id_token"];
+                return tokenjson["id_token"];
                     
             }
                 
@@ -128,8 +126,8 @@ namespace telnevo.Modules.oauthclientsso.Models
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             using (StreamWriter streamWriter = new StreamWriter(request.GetRequestStream()))
             {
-                string json = System.String.Format("&redirect_uri={2}&grant_type={0}&client_id={1}&client_secret={3}&code={4}", HttpUtility.UrlEncode(granttype), HttpUtility.UrlEncode(clientid), HttpUtility.UrlEncode(redirecturi), HttpUtility.UrlEncode(clientsecret), HttpUtility.UrlEncode(authcode));
-                streamWriter.Write(json);
+                string body = System.String.Format("&redirect_uri={2}&grant_type={0}&client_id={1}&client_secret={3}&code={4}", HttpUtility.UrlEncode(granttype), HttpUtility.UrlEncode(clientid), HttpUtility.UrlEncode(redirecturi), HttpUtility.UrlEncode(clientsecret), HttpUtility.UrlEncode(authcode));
+                streamWriter.Write(body);
                 streamWriter.Flush();
                 streamWriter.Close();
             }
@@ -280,8 +278,8 @@ namespace telnevo.Modules.oauthclientsso.Models
                
                 return testconfigattslist;
             }
-            var newuser = false;
-            var newuserobj = true;
+            var signin = false;
+            var newuser = true;
             if (!String.IsNullOrEmpty(currentapp["username_attr"]))
                 username = getNestedAttribute(currentapp["username_attr"], resourceowner);
             if (!String.IsNullOrEmpty(currentapp["email_attr"]))
@@ -311,34 +309,34 @@ namespace telnevo.Modules.oauthclientsso.Models
                     objUser.PortalID = ps.PortalId;
                     objUser.DisplayName = displayname;
                     objUser.Email = email;                  
-                    objUser.Membership.Password = UserController.GeneratePassword(12).ToString();
+                    objUser.Membership.Password = UserController.GeneratePassword(12);
                     if (UserController.CreateUser(ref objUser) == UserCreateStatus.Success)
                     {
 
-                        RoleMappingHandler(newuserobj, currentapp["selectedrole"], objUser, DateTime.MaxValue);
-                        newuser = true;
+                        RoleMappingHandler(newuser, currentapp["selectedrole"], objUser, DateTime.MaxValue);
+                        signin = true;
                     }
                     
                 }
                 else{
-                    newuserobj = false;
+                    newuser = false;
 
                     objUser.PortalID = ps.PortalId;
                     objUser.DisplayName = displayname;
                     if (!String.IsNullOrEmpty(email))
                         objUser.Email = email;
-                    RoleMappingHandler(newuserobj, currentapp["selectedrole"], objUser, DateTime.MaxValue);
+                    RoleMappingHandler(newuser, currentapp["selectedrole"], objUser, DateTime.MaxValue);
                     
                     if (objUser != null)
                     {
 
                         UserController.UpdateUser(objUser.PortalID, objUser);
-                        newuser = true;
+                        signin = true;
                     }
 
 
                 }
-                if (newuser)
+                if (signin)
                 {
                     UserController.UserLogin(ps.PortalId, objUser, ps.PortalName, "", false);
                 }
@@ -423,7 +421,6 @@ namespace telnevo.Modules.oauthclientsso.Models
             try
             {
 
-                PortalSettings ps = new PortalSettings();
 
 
                 if (!newuser && user.IsInRole("Administrators"))
@@ -451,12 +448,11 @@ namespace telnevo.Modules.oauthclientsso.Models
         {
 
             bool succeeded = false;
-            var roleController1 = new RoleController();
-            var role = roleController1.GetRoleByName(user.PortalID, roleName);
+            var roleController = new RoleController();
+            var role = roleController.GetRoleByName(user.PortalID, roleName);
             if (role != null && user != null)
             {
                 succeeded = user.IsInRole(roleName);
-                var roleController = new RoleController();
                 roleController.AddUserRole(user.PortalID, user.UserID, role.RoleID, DateTime.MinValue, expiry);
                 user = UserController.GetUserById(user.PortalID, user.UserID);
                 succeeded = user.IsInRole(roleName);
