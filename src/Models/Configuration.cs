@@ -22,12 +22,11 @@ namespace telnevo.Modules.oauthclientsso.Models
         /// </summary>
         public static Dictionary<string, string> getCurrentAppConfig(String appname)
         {
-            Dictionary<string, Dictionary<string, String>> dd = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(Utils.getSettings("appslist"));
+            Dictionary<string, Dictionary<string, String>> appslist = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(Utils.getSettings("appslist"));
 
-            Settings settings = new Settings();
-            if (dd.ContainsKey(appname))
+            if (appslist.ContainsKey(appname))
             {
-                return dd[appname];
+                return appslist[appname];
             }
             return null;
         }
@@ -44,34 +43,34 @@ namespace telnevo.Modules.oauthclientsso.Models
             Settings settings = new Settings();
 
             if (!String.IsNullOrEmpty(value)){
-                Dictionary<string, Dictionary<string, String>> dd = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(value);
-                Dictionary<string, String> appsetttings = null;
+                Dictionary<string, Dictionary<string, String>> appslist = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(value);
+                Dictionary<string, String> appsettings = null;
                 if (!String.IsNullOrEmpty(appname))
                 {
-                    if (dd.ContainsKey(appname))
+                    if (appslist.ContainsKey(appname))
                     {
-                        appsetttings = dd[appname];
+                        appsettings = appslist[appname];
 
                         settings.appname = appname;
                         // Each key read here is written by both insert branches of loadConfig. An
                         // entry lacking one of them makes the indexer throw KeyNotFoundException.
-                        settings.displayappname = appsetttings["displayappname"];
-                        settings.apptype = appsetttings["apptype"];
+                        settings.displayappname = appsettings["displayappname"];
+                        settings.apptype = appsettings["apptype"];
                         settings.displayname = Utils.PopulateName();
                         settings.roles = Utils.PopulateRoles();
 						settings.protocols = Utils.PopulateProtocols();
-                        settings.redirecturl = appsetttings["redirecturl"];
-                        settings.clientid = appsetttings["clientid"];
-                        settings.clientsecret = appsetttings["clientsecret"];
-                        settings.scope = appsetttings["scope"];
-                        settings.authorize_endpoint = appsetttings["authorize_endpoint"];
-                        settings.token_endpoint = appsetttings["token_endpoint"];
-                        settings.resource_endpoipnt = appsetttings["resource_endpoint"];
-                        settings.email = appsetttings["email_attr"];
-                        settings.username = appsetttings["username_attr"];
-                        settings.selecteddisplayname = appsetttings["displayname_attr"];
-                        settings.selectedrole = appsetttings["selectedrole"];
-						settings.selectedprotocol = appsetttings["selectedprotocol"];
+                        settings.redirecturl = appsettings["redirecturl"];
+                        settings.clientid = appsettings["clientid"];
+                        settings.clientsecret = appsettings["clientsecret"];
+                        settings.scope = appsettings["scope"];
+                        settings.authorize_endpoint = appsettings["authorize_endpoint"];
+                        settings.token_endpoint = appsettings["token_endpoint"];
+                        settings.resource_endpoipnt = appsettings["resource_endpoint"];
+                        settings.email = appsettings["email_attr"];
+                        settings.username = appsettings["username_attr"];
+                        settings.selecteddisplayname = appsettings["displayname_attr"];
+                        settings.selectedrole = appsettings["selectedrole"];
+						settings.selectedprotocol = appsettings["selectedprotocol"];
                         // Cleared only when a stored app was found; the default path leaves
                         // "appname" untouched.
                         Utils.updateSettings("appname", "");
@@ -124,16 +123,16 @@ namespace telnevo.Modules.oauthclientsso.Models
         public static void saveConfig(String appname, string key, object value)
         {
             Dictionary<string, String> dd = null;
-            Dictionary<string, Dictionary<string, String>> settings = null;
+            Dictionary<string, Dictionary<string, String>> appslist = null;
             String setting = Utils.getSettings("appslist");
             if (!String.IsNullOrEmpty(setting))
             {
-                settings = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, String>>>(setting);
+                appslist = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, String>>>(setting);
                 if (!String.IsNullOrEmpty(appname))
                 {
-                    if (settings.ContainsKey(appname))
+                    if (appslist.ContainsKey(appname))
                     {
-                        dd = settings[appname];
+                        dd = appslist[appname];
 
                         if (dd.ContainsKey(key))
                         {
@@ -143,8 +142,8 @@ namespace telnevo.Modules.oauthclientsso.Models
                         {
                             dd.Add(key, (dynamic)value);
                         }
-                        settings[appname] = dd;
-                        Utils.updateSettings("appslist", JsonConvert.SerializeObject(settings));
+                        appslist[appname] = dd;
+                        Utils.updateSettings("appslist", JsonConvert.SerializeObject(appslist));
                     }
                 }
             }
@@ -156,19 +155,19 @@ namespace telnevo.Modules.oauthclientsso.Models
             // The name is trimmed of spaces and lower-cased, so keys are always stored in lower
             // case. A null appname throws here, before any try block.
             String appname = settings.appname.Trim(' ').ToLower();
-            Dictionary<string, Dictionary<string, String>> appset = null;            
+            Dictionary<string, Dictionary<string, String>> appslist = null;            
              String setting = Utils.getSettings("appslist");
             if (!String.IsNullOrEmpty(setting))
             {
                 try
                 {
-                    appset = JsonConvert.DeserializeObject<Dictionary<string,Dictionary<string,string>>>(setting);
-                    if (!String.IsNullOrEmpty(appname) && appset.ContainsKey(appname))
+                    appslist = JsonConvert.DeserializeObject<Dictionary<string,Dictionary<string,string>>>(setting);
+                    if (!String.IsNullOrEmpty(appname) && appslist.ContainsKey(appname))
                     {
                         // Updating an existing app always resets the redirect URL and copies
                         // mapping fields from settings. A new app instead gets fixed mapping
                         // defaults, whatever settings holds.
-                        dd = appset[appname];
+                        dd = appslist[appname];
                             dd["redirecturl"] = Utils.baseurl() + "/DesktopModules/Redirect/API/Response/Index";
                             dd["displayappname"] = settings.displayappname;
                             dd["apptype"] = settings.apptype;
@@ -183,7 +182,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                             dd["displayname_attr"] = settings.selecteddisplayname;
                             dd["selectedrole"] = settings.selectedrole;
 							dd["selectedprotocol"] = settings.selectedprotocol;
-                        appset[appname] = dd;
+                        appslist[appname] = dd;
                     }
                     else
                     {
@@ -203,7 +202,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                             dd.Add("displayname_attr", "Username");
                             dd.Add("selectedrole", "Subscribers");
 							dd.Add("selectedprotocol", "Oauth");
-							appset.Add(appname, dd);
+							appslist.Add(appname, dd);
 							}catch(Exception e){
 								throw;
 							}
@@ -220,7 +219,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                 try
                 {
                     dd = new Dictionary<string, string>();
-                    appset = new Dictionary<string, Dictionary<string, String>>();
+                    appslist = new Dictionary<string, Dictionary<string, String>>();
                     dd.Add("redirecturl",Utils.baseurl() + "/DesktopModules/Redirect/API/Response/Index");
                     dd.Add("displayappname", settings.displayappname);
                     dd.Add("clientid", settings.clientid);
@@ -235,7 +234,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                     dd.Add("displayname_attr", "Username");
                         dd.Add("selectedrole", "Subscribers");
 						dd.Add("selectedprotocol", "Oauth");
-                    appset.Add(appname, dd);
+                    appslist.Add(appname, dd);
                     Utils.updateSettings("appcount", "1");
                 }
                 catch (Exception ex)
@@ -248,7 +247,7 @@ namespace telnevo.Modules.oauthclientsso.Models
             {
                 // The whole list is read, changed and written back as one value, so any change
                 // stored between the read and this write is overwritten.
-                Utils.updateSettings("appslist", JsonConvert.SerializeObject(appset));
+                Utils.updateSettings("appslist", JsonConvert.SerializeObject(appslist));
             }
             catch (Exception ex)
             {
