@@ -42,7 +42,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                     Dictionary<string, string> config = telnevo.Modules.oauthclientsso.Models.Configuration.getCurrentAppConfig(appname);
                     if (config["apptype"] == "openidconnect")
                     {
-                        dynamic idToken = handler.getIdToken(System.Web.HttpContext.Current.Request["code"], config);
+                        string idToken = handler.getIdToken(System.Web.HttpContext.Current.Request["code"], config);
                         try
                         {
                             profile = handler.getResourceOwnerFromIdtoken(idToken,config);
@@ -90,7 +90,7 @@ namespace telnevo.Modules.oauthclientsso.Models
                         string response = "";
                         try
                         {
-                            response = (string)handler.handlesso(config, profile);
+                            response = handler.handlesso(config, profile);
                         }catch(Exception e)
                         {
                             return Request.CreateResponse(HttpStatusCode.OK, "Error<br>" + HttpUtility.HtmlEncode(e.Message));
